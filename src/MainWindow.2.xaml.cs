@@ -14,6 +14,8 @@ using System.Data.Objects.DataClasses;
 using System.Runtime.Serialization;
 using Color = System.Windows.Media.Color;
 
+[assembly: EdmSchemaAttribute()]
+
 namespace Мозайкер
 {
 
@@ -204,6 +206,7 @@ namespace Мозайкер
             // Every stored index row is copied into memory first, so that the parallel loop below
             // never touches the ObjectContext.
             PhotoColorEntities dbConn = new PhotoColorEntities();
+            if (!dbConn.DatabaseExists()) dbConn.CreateDatabase();
 
             BlockingCollection<PhotoIndex> srcPhotoIndex = new BlockingCollection<PhotoIndex>();
             foreach (var srcPhoto in dbConn.PhotoIndex)
