@@ -51,8 +51,9 @@ namespace Мозайкер
                 for (int j = 0; j < countOfPartsInResultImage; j++)
                 {
                     // Inverts the difference so a closer match gives a larger integer. For
-                    // example, a difference of 2000 gives 100000 * 440 / 2000 = 22000.
-                    correlationInt[i, j] = (int)Math.Round(100000 * originalSize / correlation[i, j]);
+                    // example, a difference of 2000 gives 100000 * 440 / 2000 = 22000. A
+                    // difference below 1 counts as 1, so an exact colour match does not divide by 0.
+                    correlationInt[i, j] = (int)Math.Round(100000 * originalSize / Math.Max(correlation[i, j], 1f));
                 }
             }
 

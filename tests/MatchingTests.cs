@@ -37,5 +37,16 @@ namespace Мозайкер.Tests
             Assert.Equal(2, accordance[1]);
             Assert.Equal(0, accordance[2]);
         }
+
+        [Fact]
+        public void FindAccordanceKeepsAnExactColourMatch()
+        {
+            // Photo 0 is exactly the colour of tile 0; with photo 1 on tile 1 the total is 4,
+            // against 10 the other way round.
+            var accordance = BuilderAccordance.FindAccordance(new float[,] { { 0, 5 }, { 5, 4 } }, 2, 2);
+
+            Assert.Equal(0, accordance[0]);
+            Assert.Equal(1, accordance[1]);
+        }
     }
 }
