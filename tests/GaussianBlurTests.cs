@@ -15,6 +15,15 @@ namespace Мозайкер.Tests
             return bmp;
         }
 
+        // The red channel of eight pixels in a line.
+        private static byte[] Ramp(System.Func<int, Color> pixel)
+        {
+            var ramp = new byte[8];
+            for (int i = 0; i < 8; i++)
+                ramp[i] = pixel(i).R;
+            return ramp;
+        }
+
         [Fact]
         public void SharpEdgesBecomeRampsAlongBothAxesAndTheSourceStaysAsItWas()
         {
@@ -29,14 +38,6 @@ namespace Мозайкер.Tests
                 Assert.Equal(Color.Black.ToArgb(), source.GetPixel(9, 19).ToArgb());
                 Assert.Equal(Color.White.ToArgb(), source.GetPixel(10, 19).ToArgb());
             }
-        }
-
-        private static byte[] Ramp(System.Func<int, Color> pixel)
-        {
-            var ramp = new byte[8];
-            for (int i = 0; i < 8; i++)
-                ramp[i] = pixel(i).R;
-            return ramp;
         }
 
         [Fact]
