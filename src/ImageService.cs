@@ -33,8 +33,11 @@ namespace Мозайкер
                         , new Rectangle(-x_s, -y_s
                             , newWidth
                             , newHeight));
+            g.Dispose();
 
-            return CalculateColorIndexOfRectInPhoto(srcPict, new Rect(0, 0, (int)proportionalSize.Width, (int)proportionalSize.Height));
+            System.Windows.Media.Color clr = CalculateColorIndexOfRectInPhoto(srcPict, new Rect(0, 0, (int)proportionalSize.Width, (int)proportionalSize.Height));
+            srcPict.Dispose();
+            return clr;
         }
 
         public static System.Windows.Media.Color CalculateColorIndexOfRectInPhoto(Bitmap srcPict, Rect rct)

@@ -157,7 +157,8 @@ namespace Мозайкер
             }
             catch (Exception e)
             {
-                System.Windows.MessageBox.Show(e.Message);
+                // A failure inside Parallel.For arrives wrapped; its first cause is shown instead.
+                System.Windows.MessageBox.Show((e is AggregateException ? e.InnerException : e).Message);
             }
         }
 
@@ -255,8 +256,9 @@ namespace Мозайкер
 
                 });
 
-                // The photos list is never cleared, so calling BuildMosaic again appends to the
-                // entries that are already there.
+                // The photos of an earlier BuildMosaic are dropped first, so indices refer only to
+                // this set.
+                photos.Clear();
                 foreach (var photo in localPhotos)
                 {
                     photos.Add(new Photo() { path = photo.path, color = photo.color });
@@ -269,6 +271,7 @@ namespace Мозайкер
                     dbConn.PhotoIndex.AddObject(photoIndexW);
                 }
                 dbConn.SaveChanges();
+                dbConn.Dispose();
             }
         }
 
@@ -326,9 +329,12 @@ namespace Мозайкер
                     Rect currentPartBmp = new Rect(xOffset, yOffset, size.Width, size.Height);
                     Int32 sumR = 0, sumG = 0, sumB = 0;
                     //Цикл усреднения цветов...
-                    for (int Y = (Int32)currentPartBmp.Y; Y < (Int32)currentPartBmp.Bottom; Y++)
+                    // A shifted tile may reach past the picture; only the pixels inside it are read.
+                    Int32 right = Math.Min((Int32)currentPartBmp.Right, srcBlurredBmp.Width);
+                    Int32 bottom = Math.Min((Int32)currentPartBmp.Bottom, srcBlurredBmp.Height);
+                    for (int Y = (Int32)currentPartBmp.Y; Y < bottom; Y++)
                     {
-                        for (Int32 X = (Int32)currentPartBmp.X; X < (Int32)currentPartBmp.Right; X++)
+                        for (Int32 X = (Int32)currentPartBmp.X; X < right; X++)
                         {
                             try
                             {
@@ -347,9 +353,8 @@ namespace Мозайкер
                             }
                         }
                     }
-                    // The divisor is the full tile area even when some pixels were skipped, so
-                    // edge tiles come out darker.
-                    Int32 count = (Int32)(currentPartBmp.Width * currentPartBmp.Height);
+                    // The divisor is the number of pixels read.
+                    Int32 count = (right - (Int32)currentPartBmp.X) * (bottom - (Int32)currentPartBmp.Y);
                     byte R = (Byte)(Math.Round((Double)((sumR + 0f) / (count + 0f))));
                     byte G = (Byte)(Math.Round((Double)((sumG + 0f) / (count + 0f))));
                     byte B = (Byte)(Math.Round((Double)((sumB + 0f) / (count + 0f))));
@@ -368,6 +373,7 @@ namespace Мозайкер
             srcBlurredBmp.Dispose();
 
             //Наконец-то загналяба..
+            photoPart.Clear();
             foreach (var PP in localPhotoParts)
             {
                 photoPart.Add(new PhotoPart() { color = PP.color, rect = PP.rect });
@@ -385,7 +391,7 @@ namespace Мозайкер
             // with no photo stay black.
             Bitmap tmpBmp = new Bitmap(srcBlurBmp);
             System.Drawing.Graphics graph = System.Drawing.Graphics.FromImage(tmpBmp);
-            graph.FillRectangle(new SolidBrush(System.Drawing.Color.Black), 0, 0, tmpBmp.Width, tmpBmp.Height);
+            graph.FillRectangle(System.Drawing.Brushes.Black, 0, 0, tmpBmp.Width, tmpBmp.Height);
 
             // coeffReduction scales both the tile size and the tile positions, so the mosaic
             // shrinks as a whole. With 0.5, a 40x30 tile becomes 20x15.
@@ -430,10 +436,12 @@ namespace Мозайкер
                     graph.DrawImage(croppedBmp, new System.Drawing.Rectangle((Int32)destRect.X, (Int32)destRect.Y, (Int32)destRect.Width, (Int32)destRect.Height));
                 }
                 catch { }
+                graph2.Dispose();
                 bmp.Dispose();
                 croppedBmp.Dispose();
             }
 
+            graph.Dispose();
             clearMosaicBmp = tmpBmp;
         }
 
@@ -443,9 +451,6 @@ namespace Мозайкер
         /// </summary>
         public void DrawStackedPhoto(float kfBackgroundPhoto, float kfMosaic)
         {
-
-            if (stackedMosaicWithBackground != null)
-                stackedMosaicWithBackground.Dispose(); //Удаляем предыдущее...
 
             //Мы накладываем мозаику на фон -> что вызывает наложение фрагментов на фрагменты... нам следует это учесть !!!
             float K1 = kfBackgroundPhoto;
@@ -553,13 +558,17 @@ namespace Мозайкер
             // All caption sizes and positions are multiples of delta, so the header scales with
             // the picture.
             graphBMP.DrawIcon(icon, new System.Drawing.Rectangle(delta, 0, delta*3, delta*3));
+            icon.Dispose();
             System.Drawing.Font drawFont = new System.Drawing.Font("Tahoma", delta, System.Drawing.FontStyle.Regular);
             graphBMP.DrawString("Фотомозаика составлена", drawFont, System.Drawing.Brushes.Black, new PointF(0.8333f*delta + 4*delta, -0.06667f*delta));
             graphBMP.DrawString("в программе", drawFont, System.Drawing.Brushes.Black, new PointF(8.44f*delta + 4*delta, delta*1.11111f));
+            drawFont.Dispose();
             drawFont = new System.Drawing.Font("Tahoma", 1.333f*delta, System.Drawing.FontStyle.Bold);
             graphBMP.DrawString("\"Мозайкер\"", drawFont, System.Drawing.Brushes.Black, new PointF(17.844f*delta + 4*delta, 0.16667f*delta));
+            drawFont.Dispose();
             drawFont = new System.Drawing.Font("Tahoma", 0.889f*delta, System.Drawing.FontStyle.Italic);
             graphBMP.DrawString("(mosaic-shop.example)", drawFont, System.Drawing.Brushes.Black, new PointF(30f * delta + 4 * delta, 0.6667f*delta));
+            drawFont.Dispose();
 
             // The watermark font is 1/25 of the output width, and the three lines sit at 1/4, 1/2
             // and 3/4 of the height.
@@ -567,10 +576,14 @@ namespace Мозайкер
             graphBMP.DrawString("Это программа 'Мозайкер' :)", drawFont, System.Drawing.Brushes.LimeGreen, new PointF(1.3f * delta, stackedMosaicWithBackgroundTemp.Height / 4f));
             graphBMP.DrawString("Вы используете её тестовую версию", drawFont, System.Drawing.Brushes.LimeGreen, new PointF(1.3f * delta, stackedMosaicWithBackgroundTemp.Height / 2f));
             graphBMP.DrawString("Сайт: mosaic-shop.example", drawFont, System.Drawing.Brushes.LimeGreen, new PointF(1.3f * delta, stackedMosaicWithBackgroundTemp.Height * 3f / 4f));
+            drawFont.Dispose();
             graphBMP.Dispose();
 
             // The result is copied into a new bitmap and the temporary one is disposed. The field
-            // holds the only live reference.
+            // holds the only live reference. The previous result is kept until now, so a failed
+            // blend leaves it whole.
+            if (stackedMosaicWithBackground != null)
+                stackedMosaicWithBackground.Dispose(); //Удаляем предыдущее...
             stackedMosaicWithBackground = new Bitmap(stackedMosaicWithBackgroundTemp);
             stackedMosaicWithBackgroundTemp.Dispose();
             isStackedMosaicBulded = true;

@@ -107,6 +107,7 @@ namespace Мозайкер
                         BackgroundWorker buildMosaicWorker = new BackgroundWorker();
                         buildMosaicWorker.RunWorkerCompleted += bwBuildMosaic_RunWorkerCompleted;
                         buildMosaicWorker.DoWork += bwBuildMosaic_DoWork;
+                        isInProcessOfBuildingOrStackMosaic = true;
                         buildMosaicWorker.RunWorkerAsync();
                     }
                 }
@@ -117,6 +118,7 @@ namespace Мозайкер
                     BackgroundWorker buildMosaicWorker = new BackgroundWorker();
                     buildMosaicWorker.RunWorkerCompleted += bwBuildMosaic_RunWorkerCompleted;
                     buildMosaicWorker.DoWork += bwBuildMosaic_DoWork;
+                    isInProcessOfBuildingOrStackMosaic = true;
                     buildMosaicWorker.RunWorkerAsync();
                 }
             }
@@ -124,8 +126,6 @@ namespace Мозайкер
 
         private void bwBuildMosaic_DoWork(object sender, DoWorkEventArgs e)
         {
-            // The flag is set here on the worker thread, not on the UI thread before the start.
-            isInProcessOfBuildingOrStackMosaic = true;
             // A fresh MosaicMaker is created each time, so an earlier result is dropped.
             mosaic = new MosaicMaker();
             mosaic.BuildMosaic(pathToBackgroundPhoto, pathToPhotoSet, 1f);
@@ -135,11 +135,14 @@ namespace Мозайкер
         {
             
             prbWait.Visibility = tblWait.Visibility = Visibility.Hidden;
+            isInProcessOfBuildingOrStackMosaic = false;
+            // BuildMosaic has already shown why a build failed, so the steps stay where they were.
+            if (!mosaic.isMosaicBuilded)
+                return;
             imgStackResult.Visibility = Visibility.Visible;
             gbxStackMosaic.IsEnabled = true;
             tblInfoBuildMosaic.Visibility = image3.Visibility = Visibility.Hidden;
             tblInfoStackMosaic.Visibility = image4.Visibility = Visibility.Visible;
-            isInProcessOfBuildingOrStackMosaic = false;
             // A finished build is blended at once with the current slider percentages.
             StackMosaic();
         }
@@ -153,6 +156,7 @@ namespace Мозайкер
                 BackgroundWorker stackMosaicWorker = new BackgroundWorker();
                 stackMosaicWorker.RunWorkerCompleted += bwStackMosaic_RunWorkerCompleted;
                 stackMosaicWorker.DoWork += bwStackMosaic_DoWork;
+                isInProcessOfBuildingOrStackMosaic = true;
                 stackMosaicWorker.RunWorkerAsync();            
             }
             else
@@ -161,14 +165,20 @@ namespace Мозайкер
 
         private void bwStackMosaic_DoWork(object sender, DoWorkEventArgs e)
         {
-            isInProcessOfBuildingOrStackMosaic = true;
             mosaic.DrawStackedPhoto(percentFromBackground, percentFromPhotoSet);
         }
 
         private void bwStackMosaic_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            tblScale.Visibility = slrScale.Visibility = Visibility.Visible;
             prbWait.Visibility = tblWait.Visibility = Visibility.Hidden;
+            isInProcessOfBuildingOrStackMosaic = false;
+            // A failed blend keeps the previous picture and tells why.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
+            tblScale.Visibility = slrScale.Visibility = Visibility.Visible;
             // Converts the GDI+ image to a WPF BitmapImage through an in-memory PNG. The position
             // is rewound so that decoding reads from the start of the stream.
             Func<System.Drawing.Image, BitmapImage> BitmapImage2 = (img) =>
@@ -188,7 +198,6 @@ namespace Мозайкер
             imgSave.Visibility = Visibility.Visible;
             btnSaveMosaic.IsEnabled = true;
             tblInfoSaveMosaic.Visibility = image5.Visibility = Visibility.Visible;
-            isInProcessOfBuildingOrStackMosaic = false;
             // The preview size is set again after the new image is in place.
             DrawImage();
         }
@@ -250,7 +259,7 @@ namespace Мозайкер
 
         private void DrawImage()
         {
-            if (mosaic.isMosaicBuilded)
+            if (mosaic.isStackedMosaicBulded)
             {
                 // Width-to-height ratio, used to keep the preview's proportions.
                 float imageScale = (float)mosaic.stackedMosaicWithBackground.Width / (float)mosaic.stackedMosaicWithBackground.Height;
