@@ -65,15 +65,14 @@ namespace Мозайкер
             double var_Y = xyz.Y;
             double var_Z = xyz.Z;
 
-            double ref_X = 100;
-            // These reference values are passed crosswise below: X is divided by ref_Z, Y by ref_X
-            // and Z by ref_Y. Keep the names and the divisions paired as they are.
-            double ref_Y = 108.883;
-            double ref_Z = 95.047;
+            // The D65 reference white.
+            double ref_X = 95.047;
+            double ref_Y = 100;
+            double ref_Z = 108.883;
 
-            double var_XRef = var_X / ref_Z;
-            double var_YRef = var_Y / ref_X;
-            double var_ZRef = var_Z / ref_Y;
+            double var_XRef = var_X / ref_X;
+            double var_YRef = var_Y / ref_Y;
+            double var_ZRef = var_Z / ref_Z;
 
             if (var_XRef > 0.008856)
                 var_XRef = Math.Pow(var_XRef, 1.0 / 3);

@@ -19,10 +19,10 @@ namespace Мозайкер
             // Dividing by the smaller ratio makes the scaled photo fill the tile on both axes.
             // Example: a 400x300 photo and a 100x100 tile give ratio 3, so it is scaled to
             // 133x100.
-            float Scaling = (float)Math.Min((srcBmp.Width + 0f) / (proportionalSize.Width + 0d), (srcBmp.Height + 0f) / (proportionalSize.Height + 0d));
+            float scaling = (float)Math.Min((srcBmp.Width + 0f) / (proportionalSize.Width + 0d), (srcBmp.Height + 0f) / (proportionalSize.Height + 0d));
 
-            int newWidth = (int)Math.Round(srcBmp.Width / Scaling);
-            int newHeight = (int)Math.Round(srcBmp.Height / Scaling);
+            int newWidth = (int)Math.Round(srcBmp.Width / scaling);
+            int newHeight = (int)Math.Round(srcBmp.Height / scaling);
 
             // Half the overflow on each axis is shifted off the left or top edge so the crop is
             // centred; 133 wide over a 100-wide tile gives an offset of 17.
@@ -60,7 +60,7 @@ namespace Мозайкер
 
             // Copy the RGB values into the array. 
             System.Runtime.InteropServices.Marshal.Copy(srcScan0, argbValues, 0, argbValues.Length); 
-            int i, x, yC = 0, yM = 0, yK = 0;
+            int i, x, sumR = 0, sumG = 0, sumB = 0;
             
             for (i = (int)rct.Y; i < rct.Bottom; i++)
             {
@@ -70,13 +70,12 @@ namespace Мозайкер
                     {
                     // Any index past the buffer is swallowed by the catch, so such pixels add
                     // nothing to the sums.
-                    int pt = (int)i * (int)bitmapData.Stride + (int)x * cChannels;
+                    int pt = i * bitmapData.Stride + x * cChannels;
 
-                    // Bytes are read in memory order B, G, R, which is why yK feeds blue and yC
-                    // feeds red.
-                    yK += argbValues[pt];
-                    yM += argbValues[pt + 1];
-                    yC += argbValues[pt + 2];
+                    // Bytes are read in memory order B, G, R.
+                    sumB += argbValues[pt];
+                    sumG += argbValues[pt + 1];
+                    sumR += argbValues[pt + 2];
                     }
                     catch { }
                 }
@@ -86,9 +85,9 @@ namespace Мозайкер
             // makes count zero.
             int count = (int)(rct.Width * rct.Height);
 
-            byte avgR = (byte)Math.Round((yC + 0f) / (count + 0f));
-            byte avgG = (byte)Math.Round((yM + 0f) / (count + 0f));
-            byte avgB = (byte)Math.Round((yK + 0f) / (count + 0f));
+            byte avgR = (byte)Math.Round((sumR + 0f) / (count + 0f));
+            byte avgG = (byte)Math.Round((sumG + 0f) / (count + 0f));
+            byte avgB = (byte)Math.Round((sumB + 0f) / (count + 0f));
 
             System.Runtime.InteropServices.Marshal.Copy(argbValues, 0, srcScan0, argbValues.Length);
 

@@ -46,13 +46,13 @@ namespace Мозайкер
             {
                 // There are no bounds checks. x and y must lie inside the bitmap, or the pointer
                 // falls outside the locked memory.
-                return (byte*)(_begin + y * _bitmapData.Stride + x * 3);
+                return _begin + y * _bitmapData.Stride + x * 3;
             }
         }
 
         public byte* this[int x, int y, int offset]
         {
-            get { return (byte*)(_begin + y * _bitmapData.Stride + x * 3 + offset); }
+            get { return _begin + y * _bitmapData.Stride + x * 3 + offset; }
         }
 
         public int Stride
