@@ -137,7 +137,7 @@ namespace Мозайкер
             prbWait.Visibility = tblWait.Visibility = Visibility.Hidden;
             isInProcessOfBuildingOrStackMosaic = false;
             // BuildMosaic has already shown why a build failed, so the steps stay where they were.
-            if (!mosaic.isMosaicBuilded)
+            if (!mosaic.isMosaicBuilt)
                 return;
             imgStackResult.Visibility = Visibility.Visible;
             gbxStackMosaic.IsEnabled = true;
@@ -149,7 +149,7 @@ namespace Мозайкер
 
         private void StackMosaic()
         {
-            if (mosaic.isMosaicBuilded)
+            if (mosaic.isMosaicBuilt)
             {
                 tblWait.Text = "Подождите немного, пока мозаика складывается...";
                 prbWait.Visibility = tblWait.Visibility = Visibility.Visible;
@@ -213,7 +213,7 @@ namespace Мозайкер
         {
             if (!isInProcessOfBuildingOrStackMosaic)
             {
-                if (mosaic.isStackedMosaicBulded)
+                if (mosaic.isStackedMosaicBuilt)
                 {
                     var saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                     saveFileDialog.Filter = "*.PNG|*.PNG";
@@ -259,7 +259,7 @@ namespace Мозайкер
 
         private void DrawImage()
         {
-            if (mosaic.isStackedMosaicBulded)
+            if (mosaic.isStackedMosaicBuilt)
             {
                 // Width-to-height ratio, used to keep the preview's proportions.
                 float imageScale = (float)mosaic.stackedMosaicWithBackground.Width / (float)mosaic.stackedMosaicWithBackground.Height;

@@ -28,12 +28,12 @@ namespace Мозайкер
         /// <summary>
         /// Произведено ли наложение чисой мозаики на фоновое изображение???
         /// </summary>
-        public bool isStackedMosaicBulded;
+        public bool isStackedMosaicBuilt;
 
         /// <summary>
         /// Построена ли мозаика???
         /// </summary>
-        public bool isMosaicBuilded;
+        public bool isMosaicBuilt;
 
         /// <summary>
         /// Размеры одного фотографии
@@ -139,15 +139,15 @@ namespace Мозайкер
                 int countOfPartsInResultImage = countX * countY;
 
                 //Посчитаем корелляцию межжду кусочками фонового изображения и нашим фото...
-                float[,] differenceHistogram = GetCorellationBetweenBackPhotoPartsAndSourcePhotos(pathToPhoto, countOfPartsInResultImage, countOfPhoto_pseudo);
+                float[,] differenceHistogram = GetCorellationBetweenBackPhotoPartsAndSourcePhotos(pathToPhoto, countOfPhoto_pseudo, countOfPartsInResultImage);
 
                 //Построим соответствие
-                accordance = BuilderAccordance.FindAccordance(differenceHistogram, countOfPartsInResultImage, countOfPhoto_pseudo);
+                accordance = BuilderAccordance.FindAccordance(differenceHistogram, countOfPhoto_pseudo, countOfPartsInResultImage);
                 
                 // Only after a full run does this draw the mosaic and set the flag. Any exception
-                // is shown as a message and leaves isMosaicBuilded unchanged.
+                // is shown as a message and leaves isMosaicBuilt unchanged.
                 DrawJustMosaic(coeffReduction);
-                isMosaicBuilded = true;
+                isMosaicBuilt = true;
             }
             catch (Exception e)
             {
@@ -170,9 +170,8 @@ namespace Мозайкер
             {
                 Color srcClr;
                 Color clr;
-                // The outer loop uses the first count and the inner loop the second. The caller
-                // passes the tile count first and the grid count second, so both come out as the
-                // same value here.
+                // Both counts are countX * countY: the first photos go to the tiles, the rest
+                // are left out.
                 for (int i = 0; i < countOfPhoto_real; i++)
                 {
                     for (int y = 0; y < countOfPartsInResultImage; y++)
@@ -230,13 +229,13 @@ namespace Мозайкер
 
                     Bitmap bmp = new Bitmap(currentUrl);
                     //Проверим на наличие такой записи в таблице..
-                    PhotoIndex tmp = srcPhotoIndex.FirstOrDefault(pii => (pii.fileName == fileName && pii.width == bmp.Width && pii.height == bmp.Height));
-                    if (tmp != null)
+                    PhotoIndex cached = srcPhotoIndex.FirstOrDefault(pii => (pii.fileName == fileName && pii.width == bmp.Width && pii.height == bmp.Height));
+                    if (cached != null)
                     {
                         bmp.Dispose();
                         // R, G and B are nullable in the table, so a row with a null channel
                         // throws here.
-                        localPhotos.Add(new Photo() { path = currentUrl, color = new Color() { A = 255, R = (byte)((Int32)tmp.R), G = (byte)((Int32)tmp.G), B = (byte)((Int32)tmp.B) } });
+                        localPhotos.Add(new Photo() { path = currentUrl, color = new Color() { A = 255, R = (byte)cached.R, G = (byte)cached.G, B = (byte)cached.B } });
                     }
                     else
                     {
@@ -349,9 +348,9 @@ namespace Мозайкер
                     }
                     // The divisor is the number of pixels read.
                     Int32 count = (right - (Int32)currentPartBmp.X) * (bottom - (Int32)currentPartBmp.Y);
-                    byte R = (Byte)(Math.Round((Double)((sumR + 0f) / (count + 0f))));
-                    byte G = (Byte)(Math.Round((Double)((sumG + 0f) / (count + 0f))));
-                    byte B = (Byte)(Math.Round((Double)((sumB + 0f) / (count + 0f))));
+                    byte R = (Byte)(Math.Round((sumR + 0f) / (count + 0f)));
+                    byte G = (Byte)(Math.Round((sumG + 0f) / (count + 0f)));
+                    byte B = (Byte)(Math.Round((sumB + 0f) / (count + 0f)));
 
                     Color clr = new Color() { R = R, G = G, B = B };
                     // Tiles arrive in no fixed order. The index used by the matching step is the
@@ -368,9 +367,9 @@ namespace Мозайкер
 
             //Наконец-то загналяба..
             photoPart.Clear();
-            foreach (var PP in localPhotoParts)
+            foreach (var part in localPhotoParts)
             {
-                photoPart.Add(new PhotoPart() { color = PP.color, rect = PP.rect });
+                photoPart.Add(new PhotoPart() { color = part.color, rect = part.rect });
             }
         }
 
@@ -379,8 +378,6 @@ namespace Мозайкер
         /// </summary>
         private void DrawJustMosaic(float coeffReduction)
         {
-            float coefficientReduction = coeffReduction;
-
             // The canvas has the size of the blurred background and is then painted black. Cells
             // with no photo stay black.
             Bitmap tmpBmp = new Bitmap(srcBlurBmp);
@@ -389,27 +386,27 @@ namespace Мозайкер
 
             // coeffReduction scales both the tile size and the tile positions, so the mosaic
             // shrinks as a whole. With 0.5, a 40x30 tile becomes 20x15.
-            int widthPhoto = (int)Math.Round(size.Width * coefficientReduction);
-            int heightPhoto = (int)Math.Round(size.Height * coefficientReduction);
+            int widthPhoto = (int)Math.Round(size.Width * coeffReduction);
+            int heightPhoto = (int)Math.Round(size.Height * coeffReduction);
 
             // The key indexes photos and the value indexes photoPart, so each pair puts one photo
             // into one cell.
             foreach (KeyValuePair<int, int> pair in accordance)
             {
-                int ckf = pair.Key;
-                int ppf = pair.Value;
+                int numberOfPhoto = pair.Key;
+                int numberOfPart = pair.Value;
 
-                string path = photos[ckf].path;
+                string path = photos[numberOfPhoto].path;
                 Bitmap bmp = new Bitmap(path);
                 Bitmap croppedBmp = new Bitmap(widthPhoto, heightPhoto);
 
                 // This is a cover fit: the smaller ratio scales the photo until it fills the tile
                 // on both axes, and the overflow is centred and cropped. A 400x300 photo into
                 // 20x15 gives ratio 20, so 20x15 with no crop.
-                float coefWiHe = (float)Math.Min((bmp.Width + 0f) / (widthPhoto + 0f), (bmp.Height + 0f) / (heightPhoto + 0f));
+                float coefWiHe = Math.Min((bmp.Width + 0f) / (widthPhoto + 0f), (bmp.Height + 0f) / (heightPhoto + 0f));
 
-                int widthTemp = (int)Math.Round((Double)(bmp.Width / coefWiHe));
-                int heightTemp = (int)Math.Round((Double)(bmp.Height / coefWiHe));
+                int widthTemp = (int)Math.Round(bmp.Width / coefWiHe);
+                int heightTemp = (int)Math.Round(bmp.Height / coefWiHe);
 
                 int deltaX = (widthTemp - widthPhoto) / 2;
                 int deltaY = (heightTemp - heightPhoto) / 2;
@@ -418,11 +415,11 @@ namespace Мозайкер
                 System.Drawing.Graphics graph2 = System.Drawing.Graphics.FromImage(croppedBmp);
                 graph2.DrawImage(bmp, rect);
 
-                Rect destRect = photoPart[ppf].rect;
-                destRect.X *= coefficientReduction;
-                destRect.Y *= coefficientReduction;
-                destRect.Width *= coefficientReduction;
-                destRect.Height *= coefficientReduction;
+                Rect destRect = photoPart[numberOfPart].rect;
+                destRect.X *= coeffReduction;
+                destRect.Y *= coeffReduction;
+                destRect.Width *= coeffReduction;
+                destRect.Height *= coeffReduction;
                 try
                 {
                     // Drawing errors for a single tile are swallowed, so one bad tile does not
@@ -447,10 +444,8 @@ namespace Мозайкер
         {
 
             //Мы накладываем мозаику на фон -> что вызывает наложение фрагментов на фрагменты... нам следует это учесть !!!
-            float K1 = kfBackgroundPhoto;
-            // Each output channel is background*K1 + mosaic*K2, capped at 255. With K1=0.5,
-            // K2=0.7, 200 and 100 give 170.
-            float K2 = kfMosaic;
+            // Each output channel is background*kfBackgroundPhoto + mosaic*kfMosaic, capped at
+            // 255. With 0.5 and 0.7, 200 and 100 give 170.
 
             Int32 width = clearMosaicBmp.Width;
             Int32 height = clearMosaicBmp.Height;
@@ -512,9 +507,9 @@ namespace Мозайкер
                         Int32 clearMosaicIndex = (Y - 3 * delta) * clearMosaicData.Stride + (X - delta) * clearMosaicK;
 
 
-                        int stackedCurClrR = (int)Math.Round(((stackedMosaicWithBackgroundBytes[backSmallerIndex] + 0f) * K1 + (clearMosaicBytes[clearMosaicIndex] + 0f) * K2));
-                        int stackedCurClrG = (int)Math.Round(((stackedMosaicWithBackgroundBytes[backSmallerIndex + 1] + 0f) * K1 + (clearMosaicBytes[clearMosaicIndex + 1] + 0f) * K2));
-                        int stackedCurClrB = (int)Math.Round(((stackedMosaicWithBackgroundBytes[backSmallerIndex + 2] + 0f) * K1 + (clearMosaicBytes[clearMosaicIndex + 2] + 0f) * K2));
+                        int stackedCurClrB = (int)Math.Round(stackedMosaicWithBackgroundBytes[backSmallerIndex] * kfBackgroundPhoto + clearMosaicBytes[clearMosaicIndex] * kfMosaic);
+                        int stackedCurClrG = (int)Math.Round(stackedMosaicWithBackgroundBytes[backSmallerIndex + 1] * kfBackgroundPhoto + clearMosaicBytes[clearMosaicIndex + 1] * kfMosaic);
+                        int stackedCurClrR = (int)Math.Round(stackedMosaicWithBackgroundBytes[backSmallerIndex + 2] * kfBackgroundPhoto + clearMosaicBytes[clearMosaicIndex + 2] * kfMosaic);
 
                         if (stackedCurClrR > 255)
                             stackedCurClrR = 255;
@@ -523,9 +518,9 @@ namespace Мозайкер
                         if (stackedCurClrB > 255)
                             stackedCurClrB = 255;
 
-                        stackedMosaicWithBackgroundBytes[backSmallerIndex] = (byte)stackedCurClrR;
+                        stackedMosaicWithBackgroundBytes[backSmallerIndex] = (byte)stackedCurClrB;
                         stackedMosaicWithBackgroundBytes[backSmallerIndex + 1] = (byte)stackedCurClrG;
-                        stackedMosaicWithBackgroundBytes[backSmallerIndex + 2] = (byte)stackedCurClrB;
+                        stackedMosaicWithBackgroundBytes[backSmallerIndex + 2] = (byte)stackedCurClrR;
 
                         if (stackedMosaicWithBackgroundK == 4)
                         {
@@ -580,7 +575,7 @@ namespace Мозайкер
                 stackedMosaicWithBackground.Dispose(); //Удаляем предыдущее...
             stackedMosaicWithBackground = new Bitmap(stackedMosaicWithBackgroundTemp);
             stackedMosaicWithBackgroundTemp.Dispose();
-            isStackedMosaicBulded = true;
+            isStackedMosaicBuilt = true;
         }
         #endregion Функции - Участники
 
