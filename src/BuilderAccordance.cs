@@ -30,11 +30,11 @@ namespace Мозайкер
 
             countOfPartsInResultImage = _countOfPartsInResultImage;
 
-            return FindAccordance1();
+            return FindAccordanceByKuhnMunkres();
         }
 
         // Венгерский алгоритм (Кун–Манкрес)
-        private static Dictionary<int, int> FindAccordance1()
+        private static Dictionary<int, int> FindAccordanceByKuhnMunkres()
         {
             float originalSize = 440;
 
@@ -68,8 +68,7 @@ namespace Мозайкер
             return accordance;
         }
 
-        // first
-        private static Dictionary<int, int> FindAccordance2()
+        private static Dictionary<int, int> FindAccordanceByNearestPhoto()
         {
             accordance = new Dictionary<int, int>();
             float min = float.MaxValue;
@@ -100,9 +99,7 @@ namespace Мозайкер
             return accordance;
         }
 
-        // second
-
-        private static Dictionary<int, int> FindAccordance3()
+        private static Dictionary<int, int> FindAccordanceByMutualNearest()
         {
             accordance = new Dictionary<int, int>();
             int numberOfPhoto = 0;

@@ -56,8 +56,8 @@ namespace Мозайкер
                     // A new background discards the photo set chosen before, so the steps start
                     // over from photo selection.
                     pathToPhotoSet = new List<string>();
-                    tblInfoLoadPhoto.Visibility = image1.Visibility = Visibility.Hidden;
-                    tblInfoLoadPhotoSet.Visibility = image2.Visibility = Visibility.Visible;
+                    tblInfoLoadPhoto.Visibility = imgInfoLoadPhoto.Visibility = Visibility.Hidden;
+                    tblInfoLoadPhotoSet.Visibility = imgInfoLoadPhotoSet.Visibility = Visibility.Visible;
                 }
             }          
         }
@@ -77,10 +77,10 @@ namespace Мозайкер
                     btnLoadPhotoSet.Content = "2. Добавить набор фотографий (уже " + pathToPhotoSet.Count() + " фото)";
                     // The hint stays visible until the set reaches 500 photos.
                     if (pathToPhotoSet.Count() >= 500)
-                        tblInfoLoadPhotoSet.Visibility = image2.Visibility = Visibility.Hidden;
+                        tblInfoLoadPhotoSet.Visibility = imgInfoLoadPhotoSet.Visibility = Visibility.Hidden;
                     imgBuildMosaic.Visibility = Visibility.Visible;
                     btnBuildMosaic.IsEnabled = true;
-                    tblInfoBuildMosaic.Visibility = image3.Visibility = Visibility.Visible;
+                    tblInfoBuildMosaic.Visibility = imgInfoBuildMosaic.Visibility = Visibility.Visible;
                 }
             }
         }
@@ -141,8 +141,8 @@ namespace Мозайкер
                 return;
             imgStackResult.Visibility = Visibility.Visible;
             gbxStackMosaic.IsEnabled = true;
-            tblInfoBuildMosaic.Visibility = image3.Visibility = Visibility.Hidden;
-            tblInfoStackMosaic.Visibility = image4.Visibility = Visibility.Visible;
+            tblInfoBuildMosaic.Visibility = imgInfoBuildMosaic.Visibility = Visibility.Hidden;
+            tblInfoStackMosaic.Visibility = imgInfoStackMosaic.Visibility = Visibility.Visible;
             // A finished build is blended at once with the current slider percentages.
             StackMosaic();
         }
@@ -181,7 +181,7 @@ namespace Мозайкер
             tblScale.Visibility = slrScale.Visibility = Visibility.Visible;
             // Converts the GDI+ image to a WPF BitmapImage through an in-memory PNG. The position
             // is rewound so that decoding reads from the start of the stream.
-            Func<System.Drawing.Image, BitmapImage> BitmapImage2 = (img) =>
+            Func<System.Drawing.Image, BitmapImage> toBitmapImage = (img) =>
             {
                 var memory = new MemoryStream();
                 img.Save(memory, ImageFormat.Png);
@@ -194,10 +194,10 @@ namespace Мозайкер
 
                 return bitmapImage;
             };
-            imgMosaic.Source = BitmapImage2(mosaic.stackedMosaicWithBackground);
+            imgMosaic.Source = toBitmapImage(mosaic.stackedMosaicWithBackground);
             imgSave.Visibility = Visibility.Visible;
             btnSaveMosaic.IsEnabled = true;
-            tblInfoSaveMosaic.Visibility = image5.Visibility = Visibility.Visible;
+            tblInfoSaveMosaic.Visibility = imgInfoSaveMosaic.Visibility = Visibility.Visible;
             // The preview size is set again after the new image is in place.
             DrawImage();
         }
@@ -262,7 +262,7 @@ namespace Мозайкер
             if (mosaic.isStackedMosaicBuilt)
             {
                 // Width-to-height ratio, used to keep the preview's proportions.
-                float imageScale = (float)mosaic.stackedMosaicWithBackground.Width / (float)mosaic.stackedMosaicWithBackground.Height;
+                float imageScale = (float)mosaic.stackedMosaicWithBackground.Width / mosaic.stackedMosaicWithBackground.Height;
                 float scale;
                 // Zoom is piecewise linear around the slider's middle value of 500: 0 gives 0.25,
                 // 500 gives 1 and 1000 gives 4. For example, 750 gives 1 + 3 × 250 / 500 = 2.5.

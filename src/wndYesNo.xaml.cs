@@ -19,7 +19,7 @@ namespace Мозайкер
         {
             InitializeComponent();
 
-            tbl.Text = "Вы же добавили всего " + count + " фотографий. Этого мало.";
+            tblPhotoCount.Text = "Вы же добавили всего " + count + " фотографий. Этого мало.";
         }
 
         private void btnBeginBuildMosaic_Click(object sender, RoutedEventArgs e)
